@@ -154,6 +154,11 @@ namespace WindowsPhone
 
         Application _app;
 
+        public Phone()
+        {
+            MessageBox.Shown.Clear();
+        }
+
         public bool Running { get; private set; }
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(20);
 
@@ -207,6 +212,8 @@ namespace WindowsPhone
 
         public void Select(string listBox, int row)
         {
+            if (row >= Find<ListBox>(listBox).Items.Count)
+                throw new ArgumentException("No row " + row);
             Do(() => Find<ListBox>(listBox).SelectedIndex = row);
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -61,7 +62,7 @@ namespace Microsoft.Phone.Controls
             foreach (string pair in parts.Length > 1 ? parts[1].Split('&') : new string[0])
             {
                 string[] kv = pair.Split('=');
-                page.NavigationContext.QueryString[Uri.UnescapeDataString(kv[0])] = System.Net.WebUtility.UrlDecode(kv.Length > 1 ? kv[1] : "");
+                page.NavigationContext.QueryString[WebUtility.UrlDecode(kv[0])] = WebUtility.UrlDecode(kv.Length > 1 ? kv[1] : "");
             }
             if (Content != null)
                 _backStack.Add((PhoneApplicationPage)Content);
