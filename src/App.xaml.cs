@@ -15,7 +15,8 @@ namespace zaltania.MusicController
         // Music MainViewModel Object
         private static MainViewModel viewModel = null;
         /// <summary>
-        /// This is created on first use of Client and then kept for the life of the app.
+        /// This is created on first use of Client and then kept for the life of the app; the settings
+        /// page points it at a newly saved address.
         /// </summary>
         static WmpServiceClient _client;
 
@@ -40,8 +41,8 @@ namespace zaltania.MusicController
         {
             get 
             {
-                // Settings are read only here, on first access. Later changes made on the settings
-                // page do not reach this client.
+                // Settings are read here, on first access. A save on the settings page sets the
+                // client's ServerPath.
                 if (_client == null)
                 {
                     // Load the settings

@@ -30,8 +30,8 @@ namespace zaltania.MusicController
         /// <summary>
         /// Counts one action per call while in trial mode and returns true once the limit is
         /// passed, meaning the caller must not go on. The count lives only in memory, so it starts
-        /// from zero on each launch. Calls one to six pass and the seventh is refused, even though
-        /// the message says five.
+        /// from zero on each launch. Calls one to five pass and the sixth and every later one are
+        /// refused.
         /// </summary>
         internal bool CheckTrial(bool showMessage)
         {
@@ -41,7 +41,7 @@ namespace zaltania.MusicController
             {
                 _actions++;
 
-                if (_actions > 6)
+                if (_actions > 5)
                 {
                     if(showMessage && MessageBox.Show("Trial is limited to five actions.", "OPEN MARKETPLACE?", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {

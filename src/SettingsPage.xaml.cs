@@ -37,10 +37,10 @@ namespace zaltania.MusicController
                 return;
             }
 
-            // App.Client reads the settings only when it is first created, so saving here does not
-            // change a client that already exists.
+            // The client in use takes the new address too, joined as App.Client joins it.
             Settings s = new Settings(txtServer.Text, txtPort.Text);
             Common.SaveToDisk(s);
+            App.Client.ServerPath = string.Format("{0}:{1}", s.Server, s.Port);
 
             ApplicationBarIconButton_Click_1(sender, e);
         }
