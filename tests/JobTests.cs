@@ -181,7 +181,9 @@ namespace tests
             using var l = new Launch();
             Common.SaveToDisk(new Settings("localhost", "1"));
             l.Start();
-            Assert.StartsWith("Error: ", Assert.Single(l.Phone.Messages));
+            string message = Assert.Single(l.Phone.Messages);
+            Assert.StartsWith("Error: ", message);
+            Assert.Contains("refused", message);
             Assert.False(l.ViewModel.IsLoading);
         }
     }
