@@ -15,8 +15,6 @@ namespace Microsoft.Phone.Controls
 {
     public class PhoneApplicationPage : FrameworkElement
     {
-        internal Uri Source;
-
         public NavigationService NavigationService { get; internal set; }
         public NavigationContext NavigationContext { get; } = new NavigationContext();
         public Microsoft.Phone.Shell.ApplicationBar ApplicationBar { get; set; }
@@ -53,11 +51,10 @@ namespace Microsoft.Phone.Controls
             Type type = xaml == null ? null : app.GetType(xaml.Attribute(Xaml.X + "Class").Value);
             if (type == null)
             {
-                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Uri = source, Exception = new InvalidOperationException("No page at " + source) });
+                NavigationFailed?.Invoke(this, new NavigationFailedEventArgs { Exception = new InvalidOperationException("No page at " + source) });
                 return false;
             }
             var page = (PhoneApplicationPage)Activator.CreateInstance(type);
-            page.Source = source;
             page.NavigationService = new NavigationService(this);
             foreach (string pair in parts.Length > 1 ? parts[1].Split('&') : new string[0])
             {
@@ -81,7 +78,7 @@ namespace Microsoft.Phone.Controls
         void Show(PhoneApplicationPage page)
         {
             Content = page;
-            var e = new NavigationEventArgs(page, page.Source);
+            var e = new NavigationEventArgs();
             Navigated?.Invoke(this, e);
             page.NavigatedTo(e);
             foreach (Pivot pivot in page.Descendants().OfType<Pivot>().Where(p => p.SelectedIndex < 0))
