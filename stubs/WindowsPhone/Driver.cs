@@ -160,7 +160,7 @@ namespace WindowsPhone
         }
 
         public bool Running { get; private set; }
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(20);
+        static readonly TimeSpan Timeout = TimeSpan.FromSeconds(20);
 
         /// <summary>The messages shown since the last action.</summary>
         public string[] Messages
@@ -202,19 +202,24 @@ namespace WindowsPhone
 
         public void Type(string textBox, string text)
         {
-            Do(() => Find<TextBox>(textBox).Text = text);
+            TextBox box = Find<TextBox>(textBox);
+            Do(() => box.Text = text);
         }
 
         public void Swipe(int pivotIndex)
         {
-            Do(() => Page.Descendants().OfType<Pivot>().First().SelectedIndex = pivotIndex);
+            Pivot pivot = Page.Descendants().OfType<Pivot>().FirstOrDefault();
+            if (pivot == null || pivotIndex >= pivot.Items.Count)
+                throw new ArgumentException("No pivot item " + pivotIndex);
+            Do(() => pivot.SelectedIndex = pivotIndex);
         }
 
         public void Select(string listBox, int row)
         {
-            if (row >= Find<ListBox>(listBox).Items.Count)
+            ListBox list = Find<ListBox>(listBox);
+            if (row >= list.Items.Count)
                 throw new ArgumentException("No row " + row);
-            Do(() => Find<ListBox>(listBox).SelectedIndex = row);
+            Do(() => list.SelectedIndex = row);
         }
 
         /// <summary>Holds a row of the list and picks the context-menu item with this header.</summary>
