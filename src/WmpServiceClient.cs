@@ -273,6 +273,7 @@ namespace zaltania.MusicController
                     // When the server returns a null stream without an error, Result stays null
                     // and the data event receives null.
                     if (Error == null && e.Result != null)
+                    using (e.Result)
                     {
                         Match m = Regex.Match(RequestUri.AbsolutePath, @"/MusicServer/WmpService/(?<command>\w+)", RegexOptions.Compiled);
                         if (m.Success)
