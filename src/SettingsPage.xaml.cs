@@ -7,10 +7,10 @@ using Microsoft.Phone.Controls;
 
 namespace zaltania.MusicController
 {
-    public partial class Page1 : PhoneApplicationPage
+    public partial class SettingsPage : PhoneApplicationPage
     {
         // Constructor
-        public Page1()
+        public SettingsPage()
         {
             InitializeComponent();
         }
@@ -28,7 +28,7 @@ namespace zaltania.MusicController
             base.OnNavigatedTo(e);
         }
 
-        private void ApplicationBarIconButton_Click(object sender, EventArgs e)
+        private void Save_Click(object sender, EventArgs e)
         {
             // Both fields are required, though the message only mentions the host.
             if (string.IsNullOrEmpty(txtServer.Text) || string.IsNullOrEmpty(txtPort.Text))
@@ -42,10 +42,10 @@ namespace zaltania.MusicController
             Common.SaveToDisk(s);
             App.Client.ServerPath = string.Format("{0}:{1}", s.Server, s.Port);
 
-            ApplicationBarIconButton_Click_1(sender, e);
+            Cancel_Click(sender, e);
         }
 
-        private void ApplicationBarIconButton_Click_1(object sender, EventArgs e)
+        private void Cancel_Click(object sender, EventArgs e)
         {
             // If there is no page to go back to, open the main page instead.
             if (this.NavigationService.CanGoBack)
@@ -55,7 +55,7 @@ namespace zaltania.MusicController
 
         }
 
-        private void ApplicationBarMenuItem_Click(object sender, EventArgs e)
+        private void Reset_Click(object sender, EventArgs e)
         {
             // Reload so the text boxes show whatever LoadFromDisk returns once the saved settings
             // are gone.

@@ -12,7 +12,7 @@ namespace tests
         public void FirstStartOpensTheSettingsPage()
         {
             using var l = new Launch(saved: false).Start();
-            Assert.IsType<Page1>(l.Phone.Page);
+            Assert.IsType<SettingsPage>(l.Phone.Page);
             Assert.Empty(l.Server.Log);
         }
 
