@@ -23,19 +23,19 @@ namespace zaltania.MusicController
             DataContext = App.ViewModel;
         }
 
-        protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
+        protected override void OnNavigatedTo(NavigationEventArgs e)
         {
-            // This local shadows the field. When the query has no albumName, the field keeps the
-            // last album, so that album is requested again.
-            string _albumName = "";
-            if (NavigationContext.QueryString.TryGetValue("albumName", out _albumName))
-                this._albumName = _albumName;
+            // When the query has no albumName, the field keeps the last album, so that album is
+            // requested again.
+            string albumName = "";
+            if (NavigationContext.QueryString.TryGetValue("albumName", out albumName))
+                _albumName = albumName;
 
-            if (!string.IsNullOrEmpty(this._albumName))
+            if (!string.IsNullOrEmpty(_albumName))
             {
                 // This runs on every navigation to the page, including coming back to it.
-                App.Client.GetAlbumItems(this._albumName);
-                piAlbum.Header = this._albumName.ToLower();
+                App.Client.GetAlbumItems(_albumName);
+                piAlbum.Header = _albumName.ToLower();
             }
 
             base.OnNavigatedTo(e);
@@ -48,8 +48,8 @@ namespace zaltania.MusicController
             if (menuItem != null)
             {
                 // Every menu item needs a Tag; a null Tag throws here.
-                string tag = ((FrameworkElement)menuItem).Tag.ToString();
-                ItemViewModel itemData = ((FrameworkElement)menuItem).DataContext as ItemViewModel;
+                string tag = menuItem.Tag.ToString();
+                ItemViewModel itemData = menuItem.DataContext as ItemViewModel;
                 if (itemData != null)
                 {
                     // Only the file path is sent, and the second argument is left empty.

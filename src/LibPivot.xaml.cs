@@ -36,17 +36,17 @@ namespace zaltania.MusicController
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             string searchText = "";
-            string albumPivot = "";
+            string searchFor = "";
 
             if (NavigationContext.QueryString.TryGetValue("searchText", out searchText))
             {
                 _searchText = searchText;
             }
 
-            if (NavigationContext.QueryString.TryGetValue("searchFor", out albumPivot))
+            if (NavigationContext.QueryString.TryGetValue("searchFor", out searchFor))
             {
                 // Parsing ignores case, but a value that names no SearchType throws here.
-                _searchFor = (SearchType)Enum.Parse(typeof(SearchType), albumPivot, true);
+                _searchFor = (SearchType)Enum.Parse(typeof(SearchType), searchFor, true);
             }
 
             switch (_searchFor)
@@ -153,26 +153,26 @@ namespace zaltania.MusicController
             if (menuItem != null)
             {
                 string action = menuItem.Tag.ToString();
-                ItemViewModel si = menuItem.DataContext as ItemViewModel;
-                if (si != null)
+                ItemViewModel itemData = menuItem.DataContext as ItemViewModel;
+                if (itemData != null)
                 {
                     switch (action)
                     {
                         case "show":
                             // The album name is URL-encoded so names with '&' or '?' survive in
                             // the query string.
-                            this.NavigationService.Navigate(new Uri(string.Format("/AlbumDetails.xaml?albumName={0}", System.Net.HttpUtility.UrlEncode(si.AlbumName)), UriKind.Relative));
+                            this.NavigationService.Navigate(new Uri(string.Format("/AlbumDetails.xaml?albumName={0}", System.Net.HttpUtility.UrlEncode(itemData.AlbumName)), UriKind.Relative));
                             break;
                         case "play":
-                            App.Client.SetAlbum(si.AlbumName, false);
+                            App.Client.SetAlbum(itemData.AlbumName, false);
                             break;
                         case "addtoplaylist":
-                            App.Client.SetAlbum(si.AlbumName, true);
+                            App.Client.SetAlbum(itemData.AlbumName, true);
                             break;
                         case "playsong":
                             // Plays one song by sending it as a one-item list with createNew set,
                             // then clears every row's highlight.
-                            App.Client.AddItemToPlaylist(new FileItem(si.FilePath, ""), true);
+                            App.Client.AddItemToPlaylist(new FileItem(itemData.FilePath, ""), true);
                             foreach (ItemViewModel item in App.ViewModel.LibraryItems)
                             {
                                 item.Background = null;

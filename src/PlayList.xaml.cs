@@ -53,8 +53,8 @@ namespace zaltania.MusicController
             if (menuItem != null)
             {
                 // Every menu item needs a Tag; a null Tag throws here.
-                string tag = ((FrameworkElement)menuItem).Tag.ToString();
-                ItemViewModel itemData = ((FrameworkElement)menuItem).DataContext as ItemViewModel;
+                string tag = menuItem.Tag.ToString();
+                ItemViewModel itemData = menuItem.DataContext as ItemViewModel;
                 if (itemData != null)
                 {
                     // Only "playsong" is acted on, and other tags are ignored.
