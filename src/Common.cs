@@ -60,9 +60,8 @@ namespace zaltania.MusicController
         {
             get
             {
-                string[] items = System.Reflection.Assembly.GetExecutingAssembly().FullName.Split(new char[] { ',' });
-                Version clientVersion = new Version(items[1].Trim().Replace("Version=", ""));
-                return clientVersion;
+                string[] items = Assembly.GetExecutingAssembly().FullName.Split(new char[] { ',' });
+                return new Version(items[1].Trim().Replace("Version=", ""));
             }
         }
 
@@ -72,11 +71,10 @@ namespace zaltania.MusicController
         /// </summary>
         internal static void GetNetworkInterfaceType(Action<NetworkInterfaceType> callback)
         {
-            System.Threading.ThreadPool.QueueUserWorkItem(
+            ThreadPool.QueueUserWorkItem(
                             (o) =>
                             {
-                                NetworkInterfaceType type = NetworkInterface.NetworkInterfaceType;
-                                ((Action<NetworkInterfaceType>)o).Invoke(type);
+                                ((Action<NetworkInterfaceType>)o).Invoke(NetworkInterface.NetworkInterfaceType);
                             }
             , callback);
 

@@ -38,7 +38,7 @@ namespace zaltania.MusicController
             {
                 // The separator check assumes the command never begins with '?', since IndexOf
                 // returns 0 in that case and '?' would be picked.
-                string builtUri = string.Format(BASE_SERVICE_URL, _serverPath, requestUri, requestUri.IndexOf("?") > 0 ? "&" : "?", System.Net.HttpUtility.UrlEncode(Guid.NewGuid().ToString()));
+                string builtUri = string.Format(BASE_SERVICE_URL, _serverPath, requestUri, requestUri.IndexOf("?") > 0 ? "&" : "?", HttpUtility.UrlEncode(Guid.NewGuid().ToString()));
                 Uri requestServiceUri = new Uri(builtUri);
 
                 PendingRequest request = new PendingRequest(requestServiceUri);
@@ -295,19 +295,17 @@ namespace zaltania.MusicController
                                     break;
                                 case "GetCurrentItemArt":
                                     ser = new DataContractJsonSerializer(typeof(AlbumArt));
-                                    var art = ((AlbumArt)(ser.ReadObject(e.Result)));
-                                    Result = new WmpRequestResult(art);
+                                    Result = new WmpRequestResult((AlbumArt)ser.ReadObject(e.Result));
 
                                     break;
                                 case "GetVersion":
                                     ser = new DataContractJsonSerializer(typeof(string));
-                                    var result = ((string)(ser.ReadObject(e.Result)));
-                                    Result = new WmpRequestResult(result);
+                                    Result = new WmpRequestResult((string)ser.ReadObject(e.Result));
 
                                     break;
                                 default:
                                     ser = new DataContractJsonSerializer(typeof(bool));
-                                    Result = new WmpRequestResult((bool)(ser.ReadObject(e.Result)));
+                                    Result = new WmpRequestResult((bool)ser.ReadObject(e.Result));
 
                                     break;
                             }
